@@ -1,0 +1,11 @@
+using AppKit;
+
+namespace Util
+{
+	public interface IViewControllerDisplayer
+	{
+		void PrepareLayout();
+		void PrepareToRemoveLayout();
+		NSView View { get; }
+	}
+}

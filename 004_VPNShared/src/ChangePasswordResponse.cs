@@ -1,0 +1,13 @@
+namespace VPNShared
+{
+    public class ChangePasswordResponse
+    {
+        public ChangePasswordResponse()
+        {
+        }
+
+        public string result { get; set; }
+
+        public string message { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace VPNShared
+{
+    public class DeleteFavouriteResponse
+    {
+        public DeleteFavouriteResponse()
+        {
+        }
+
+        public string result { get; set; }
+    }
+}

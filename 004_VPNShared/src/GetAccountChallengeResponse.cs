@@ -1,0 +1,11 @@
+namespace VPNShared
+{
+    public class GetAccountChallengeResponse
+    {
+        public GetAccountChallengeResponse()
+        {
+        }
+
+        public string challengeToken { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace VPNShared
+{
+    public class GetQuickConnectResponse: List<VPNServer>
+    {
+        public GetQuickConnectResponse()
+        {
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using Utilizr.Rest;
+using Utilizr.Rest.Security;
+
+namespace VPNShared
+{
+    public class GetSecretRequest : AbstractRequest<BaseResponse <GetSecretResponse>>
+    {
+        public GetSecretRequest()
+        {
+        }
+   
+        public override string Endpoint
+        {
+            get
+            {
+                return "config";
+            }
+        }
+
+        public override RequestMethod Method
+        {
+            get
+            {
+                return RequestMethod.GET;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace VPNShared
+{
+    public class GetServerResponse: List<VPNServer>
+    {
+        public GetServerResponse()
+        {
+        }
+    }
+}

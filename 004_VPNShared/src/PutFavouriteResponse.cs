@@ -1,0 +1,11 @@
+namespace VPNShared
+{
+    public class PutFavouriteResponse
+    {
+        public PutFavouriteResponse()
+        {
+        }
+
+        public string result { get; set; }
+    }
+}
