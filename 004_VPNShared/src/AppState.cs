@@ -291,6 +291,7 @@ namespace VPNShared
                 if (resp.meta.statusCode == 200)
                 {
                     Loadable<Secure>.Instance.Pwd(newPassword);
+                    Loadable<Secure>.SaveInstance();
                     NotificationManager.ShowAdHocNotification(L._("Your password has been updated successfully."), IconHint.Info);
                 }
             }
@@ -452,6 +453,12 @@ namespace VPNShared
             {
                 _serviceUrl = value;
             }
+        }
+
+        public override TResponse ExecuteRequest<TResponse>(AbstractRequest<TResponse> request)
+        {
+            try { return base.ExecuteRequest(request); }
+            catch (RestRequestException e) { throw new ApiException(e.StatusCode, e.Message); }
         }
 
         public override void AddRequestHeaders<TResponse>(System.Net.HttpWebRequest request, string postData, AbstractRequest<TResponse> requestObj)

@@ -20,6 +20,7 @@ namespace VPNShared
 
         public event EventHandler RecentServersUpdated;
 
+        [JsonIgnore]
         public IEnumerable<VPNCity> RecentCities
         {
             get

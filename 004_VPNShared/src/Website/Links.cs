@@ -108,7 +108,7 @@ namespace VPNShared.Website
 
             try
             {
-                Process.Start(url2);
+                Process.Start(new ProcessStartInfo(url2) { UseShellExecute = true });
             }
             catch (Exception e)
             {
