@@ -14,7 +14,8 @@ namespace AppKit
 
 		public static NSApplication SharedApplication { get; } = new NSApplication();
 
-		public static void Init() { }
+		// as Xamarin.Mac's launcher does, the app starts in its code folder (beside Resources), wherever it was started from
+		public static void Init() => System.IO.Directory.SetCurrentDirectory(Environment.GetEnvironmentVariable("APP_DIRECTORY") ?? AppContext.BaseDirectory);
 
 		// runs the main loop on this thread: DidFinishLaunching first, then InvokeOnMainThread work, timers and
 		// the console's commands from standard input, until Terminate

@@ -209,7 +209,7 @@ namespace XIB
 				}
 				else
 				{
-					EngineV.AppState.WebsiteLinks.LoginToWebsite(Website.VPN_URL.Upgrade);
+					EngineV.AppState.WebsiteLinks.LoginToWebsite(VPNShared.Website.VPN_URL.UPGRADE);
 				}
 			};
 
@@ -368,7 +368,9 @@ namespace XIB
 			if (server == null || !City.GetServers().Contains(server))
 				return;
 
-			var hostEntry = await Dns.GetHostEntryAsync(server.ServerName);
+			IPHostEntry hostEntry;
+			try { hostEntry = await Dns.GetHostEntryAsync(server.ServerName); }
+			catch (Exception) { return; }
 
 			if (hostEntry.AddressList.Length > 0)
 			{

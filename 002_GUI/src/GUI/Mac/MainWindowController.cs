@@ -9,7 +9,7 @@ using Utilizr;
 using VPNShared.Models;
 using Utilizr.Rest;
 using Util;
-using GUI.Mac.XIB;
+using XIB;
 using GUI.Mac.View;
 using GUI.Mac.VIewController;
 using Engine.Mac;
@@ -375,7 +375,7 @@ namespace GUI.Mac
             }
         }
 
-        private void ReplaceContentView(Util.IViewControllerDisplayer view)
+        private void ReplaceContentView(IViewControllerDisplayer view)
         {
             view.View.Frame = contentView.Bounds;
             foreach (var sub in contentView.Subviews)

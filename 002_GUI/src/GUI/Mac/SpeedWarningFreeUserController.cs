@@ -72,7 +72,7 @@ namespace GUI.Mac
 
 			UpgradeButton.Activated += (s, e) => 
 			{
-				VPNApp.AppState.WebsiteLinks.LoginToWebsite(Website.VPN_URL.PLANS_AND_PRICING_APP);
+				VPNApp.AppState.WebsiteLinks.LoginToWebsite(VPNShared.Website.VPN_URL.UPGRADE);
 				OnClose();
 			};
 

@@ -9,14 +9,14 @@ using Utilizr;
 using Util;
 using Util.Mac;
 using GUI.Mac.View;
-using GUI.Mac.XIB;
+using XIB;
 
 namespace GUI.Mac.VIewController
 {
     
 
     [Register("QuickConnectViewController")]
-    public class QuickConnectViewController : NSViewController, Util.IViewControllerDisplayer
+    public class QuickConnectViewController : NSViewController, IViewControllerDisplayer
     {
         private bool _flagsRegistered;
 
@@ -55,13 +55,13 @@ namespace GUI.Mac.VIewController
         NSTextField clickSomewhereLabel { get; set; }
 
         [Outlet]
-        View.FlagButton flagOne { get; set; }
+        global::View.FlagButton flagOne { get; set; }
 
         [Outlet]
-        View.FlagButton flagTwo { get; set; }
+        global::View.FlagButton flagTwo { get; set; }
 
         [Outlet]
-        View.FlagButton flagThree { get; set; }
+        global::View.FlagButton flagThree { get; set; }
 
         [Outlet]
         NSTextField allLocationsLabel { get; set; }
@@ -70,7 +70,7 @@ namespace GUI.Mac.VIewController
         NSImageView brandLogo { get; set; }
 
         [Outlet]
-        View.ConnectButton connectButton { get; set; }
+        global::View.ConnectButton connectButton { get; set; }
 
         public event EventHandler<VPNCity> CitySelected;
 
@@ -83,7 +83,7 @@ namespace GUI.Mac.VIewController
             }
         }
 
-        private View.FlagButton[] OrderedFlagButtons { get { return new[] { flagOne, flagTwo, flagThree }; } }
+        private global::View.FlagButton[] OrderedFlagButtons { get { return new[] { flagOne, flagTwo, flagThree }; } }
 
         private void Initialize()
         {
