@@ -21,7 +21,7 @@ namespace Engine.Mac
     {
         private static MacVPNController _instance;
 
-        public ConnectionType CurrentConnectionType { get; private set; } = ConnectionType.TCP;
+        public ConnectionType CurrentConnectionType { get; private set; } = ConnectionType.L2TP_IPSEC;
         private string _connectionName;
         private VPNServer _currentServer;
         private OpenVPNHelper _openVpnHelper;
@@ -188,13 +188,13 @@ namespace Engine.Mac
             VPNConnectionType vpnConnectionType;
             switch (connectionType)
             {
-                case ConnectionType.UDP:
+                case ConnectionType.IKEV2:
                     vpnConnectionType = VPNConnectionType.Ikev2;
                     break;
-                case ConnectionType.TCP:
+                case ConnectionType.L2TP_IPSEC:
                     vpnConnectionType = VPNConnectionType.L2Tp;
                     break;
-                case ConnectionType.OpenVPN:
+                case ConnectionType.OPEN_VPN:
                     vpnConnectionType = VPNConnectionType.OpenVPN;
                     break;
 
@@ -306,6 +306,7 @@ namespace Engine.Mac
             _openVpnHelper.FatalError += (sender, args) => 
             {
                 OnConnectError(_currentServer, new OpenVPNException(args.Message));
+                ConnectionState = ConnectionState.Disconnected;
             };
 
             _openVpnHelper.ManagementDisconnected += (s, e) => 
@@ -320,7 +321,7 @@ namespace Engine.Mac
 
         private void UpdateConnectionStart()
         {
-            if (CurrentConnectionType == ConnectionType.OpenVPN) return;
+            if (CurrentConnectionType == ConnectionType.OPEN_VPN) return;
 
             VPNApp.HelperClient.GetConnectionStartForConnectionWithName(_connectionName, (NSDate date, NSError startError) => {
                 if (date != null)
@@ -332,6 +333,7 @@ namespace Engine.Mac
 
         public void DisconnectAsync()
         {
+            if (ConnectionState == ConnectionState.Disconnected) return; // no status would come back to end Disconnecting
             ConnectionState = ConnectionState.Disconnecting;
 
             AsyncHelper.BeginExecute(() =>
@@ -342,7 +344,7 @@ namespace Engine.Mac
 
         private void Disconnect()
         {
-            if (CurrentConnectionType == ConnectionType.OpenVPN)
+            if (CurrentConnectionType == ConnectionType.OPEN_VPN)
             {
                 if (_openVpnHelper == null) return;
                 
@@ -442,9 +444,9 @@ namespace Engine.Mac
         {
             return new List<ConnectionType>()
             {
-                ConnectionType.TCP,
-                ConnectionType.UDP,
-                ConnectionType.OpenVPN, 
+                ConnectionType.L2TP_IPSEC,
+                ConnectionType.IKEV2,
+                ConnectionType.OPEN_VPN, 
             };
         }
 
