@@ -277,7 +277,7 @@ namespace Tests
 			Assert.False(File.Exists(Path.Combine(contents, "MacOS", "old.txt")));
 			lock (progress)
 			{
-				Assert.Contains(100, progress);
+				Assert.Equal(1, progress.Max());
 				Assert.Equal(0.9, progress.Last());
 			}
 		}

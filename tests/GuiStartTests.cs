@@ -214,7 +214,7 @@ namespace Tests
 			LogIn();
 			Do("click connectButton");
 			Assert.True(WaitFor("title \"DISCONNECT\""));
-			Assert.Contains("SpeedWarningFreeUser view", Show());
+			Assert.True(WaitFor("SpeedWarningFreeUser view"));
 			Do("click NoThanksButton");
 			Assert.Contains("AppLightBox lightBox hidden", Show());
 			Assert.True(VPNApp.AppState.VPNController.IsConnected);
@@ -223,7 +223,7 @@ namespace Tests
 			Assert.True(WaitFor("title \"CONNECT\""));
 			Do("click connectButton");
 			Assert.True(WaitFor("title \"DISCONNECT\""));
-			Assert.Contains("SpeedWarningFreeUser view", Show());
+			Assert.True(WaitFor("SpeedWarningFreeUser view"));
 			var page = Opened(() => Do("click UpgradeButton"));
 			Assert.StartsWith("https://secure." + Config.Instance.BrandUrl, page);
 			Assert.Contains("AppLightBox lightBox hidden", Show());
@@ -235,7 +235,7 @@ namespace Tests
 		public void WelcomeTips_OnTheFirstLogin_NextShowsTheNextTip_CloseHidesThem()
 		{
 			LogIn(welcomeTips: true);
-			Assert.Contains("TipsHeader \"Online Banking\"", Show());
+			Assert.True(WaitFor("TipsHeader \"Online Banking\""));
 			Do("click TipsNext");
 			Assert.Contains("TipsHeader \"Sensitive Data\"", Show());
 			Assert.Contains("TipsIcon \"tips_email\"", Show());

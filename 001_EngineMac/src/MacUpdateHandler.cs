@@ -138,7 +138,7 @@ namespace Engine.Mac
                 
                 client.DownloadProgressChanged += (sender, args) =>
                 {
-                    OnUpdateStatusChanged(GetText.L._("Downloading updates.."), args.ProgressPercentage);
+                    OnUpdateStatusChanged(GetText.L._("Downloading updates.."), args.ProgressPercentage / 100.0);
                 };
                 client.DownloadFileCompleted += (sender, args) =>
                 {
