@@ -105,7 +105,7 @@ namespace AppKit
 		{
 			switch (view)
 			{
-				case NSButton b: return b.Title;
+				case NSButton b: return string.IsNullOrEmpty(b.Title) ? b.Image?.Name : b.Title;
 				case NSImageView i: return i.Image?.Name;
 				case NSControl c: return c.StringValue;
 				case NSBox x: return x.Title;
