@@ -204,6 +204,9 @@ namespace Tests
 				Assert.True(Service.WaitUntil(() => Secure.Instance.SSOExpiryTimestamp > DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
 				app.WebsiteLinks.LoginToWebsite(VPN_URL.ACCOUNT);
 				Assert.True(Service.WaitUntil(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 2));
+				app.WebsiteLinks.LoginToWebsite(VPN_URL.HELP);
+				app.WebsiteLinks.LoginToWebsite(VPN_URL.HOME);
+				Assert.True(Service.WaitUntil(() => File.ReadAllLines(opened).Length == 4));
 			}
 			finally
 			{
@@ -212,7 +215,10 @@ namespace Tests
 			var token = Secure.Instance.EncryptedSSOToken;
 			lock (Store.Lock)
 				Assert.Same(account, Store.SsoTokens[token]);
-			Assert.Equal(new[] { app.WebsiteLinks.AccountUrl, app.WebsiteLinks.AccountUrl + "?loginToken=" + token }, File.ReadAllLines(opened));
+			var lines = File.ReadAllLines(opened);
+			Assert.Equal(new[] { app.WebsiteLinks.AccountUrl, app.WebsiteLinks.AccountUrl + "?loginToken=" + token }, lines.Take(2));
+			// the login token goes over https to every page
+			Assert.All(lines.Skip(1), url => Assert.True(url.StartsWith("https://") && url.EndsWith("?loginToken=" + token), url));
 		}
 
 		[Fact]
@@ -242,6 +248,12 @@ namespace Tests
 			var version = Assert.Single(handler.Versions);
 			Assert.Equal("1.2.0", version.version);
 			Assert.Equal(Service.Url + "/downloads/GUI.Mac-1.2.0.tar.gz", version.url);
+
+			// a check that starts while another runs is turned away
+			var running = updates.CheckForUpdatesAsync(UpdateManager.RELEASE_BETA);
+			Assert.Null(updates.CheckForUpdatesAsync(UpdateManager.RELEASE_BETA, true));
+			updates.EndCheckForUpdates(running);
+			Assert.Equal(2, handler.Versions.Count);
 		}
 
 		class RecordingUpdates : IUpdateHandler

@@ -132,6 +132,22 @@ namespace Tests
 			{
 				Keys.Instance.CiscoPresharedKey = secret;
 			}
+
+			// the helper reasserts the connection after a network blip, then drops it; next time it fails without details
+			foreach (var status in new[] { libVPNNative.VPNConnectionStatus.Disonnected, libVPNNative.VPNConnectionStatus.Error })
+			{
+				using (var recorder = new Recorder(controller))
+				{
+					controller.ConnectAsync(Server("London"), ConnectionType.L2TP_IPSEC);
+					Assert.True(recorder.WaitFor("Connected:London"));
+					VPNApp.HelperClient.StatusChanged(libVPNNative.VPNConnectionStatus.Reconnecting);
+					VPNApp.HelperClient.StatusChanged(libVPNNative.VPNConnectionStatus.Connected);
+					VPNApp.HelperClient.StatusChanged(status);
+					Assert.True(recorder.WaitFor("Disconnected:London"));
+					var error = status == libVPNNative.VPNConnectionStatus.Error ? new[] { "ConnectError:London" } : new string[0];
+					Assert.Equal(new[] { "Connecting:London", "Connected:London" }.Concat(error).Append("Disconnected:London"), recorder.Events);
+				}
+			}
 		}
 
 		[Fact]
@@ -275,6 +291,7 @@ namespace Tests
 			Assert.Equal("--relaunch", File.ReadAllText(marker).Trim());
 			Assert.Equal("new", File.ReadAllText(Path.Combine(contents, "Resources", "new.txt")));
 			Assert.False(File.Exists(Path.Combine(contents, "MacOS", "old.txt")));
+			Assert.True(Directory.Exists(Path.Combine(AppInfo.UpdatesDirectory, "extracted", "Contents")));
 			lock (progress)
 			{
 				Assert.Equal(1, progress.Max());

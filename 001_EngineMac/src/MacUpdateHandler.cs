@@ -86,8 +86,8 @@ namespace Engine.Mac
             Log.Info("UPDATES", "exctracting update file {0}", tarFile);
             OnUpdateStatusChanged(GetText.L._("Extracting updates"), 0);
 
-            // create temp folder
-            string tempFolder = $"/tmp/{Loadable<Config>.Instance.BrandName}_updates";
+            // create temp folder, in the user's own updates folder
+            string tempFolder = Path.Combine(AppInfo.UpdatesDirectory, "extracted");
             if (Directory.Exists(tempFolder))
             {
                 Directory.Delete(tempFolder, true);
@@ -133,7 +133,7 @@ namespace Engine.Mac
             Log.Info("UPDATES", "downloading update file {0}", uri);
             using (WebClient client = new WebClient())
             {
-                ManualResetEvent wait = new ManualResetEvent(false);
+                using ManualResetEvent wait = new ManualResetEvent(false);
                 Exception exception = null;
                 
                 client.DownloadProgressChanged += (sender, args) =>

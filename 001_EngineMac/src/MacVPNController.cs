@@ -125,11 +125,18 @@ namespace Engine.Mac
 
                 case VPNConnectionStatus.Disonnected:
                 case VPNConnectionStatus.Error:
-                    if (error != null) // error being null is still failure (no idea)
+                    if (error != null)
                     {
                         Log.Info(error.ToString());
                         OnConnectError(_currentServer, error.ToException());
                     }
+                    else if (connectionStatus == VPNConnectionStatus.Error) // error being null is still failure
+                    {
+                        OnConnectError(_currentServer, new Exception("The VPN helper reported an error."));
+                    }
+                    // after Disconnecting the app is already disconnected, and may be connecting again
+                    if (connectionStatus == VPNConnectionStatus.Error || _previousVpnConnectionStatus != VPNConnectionStatus.Disconnecting)
+                        ConnectionState = ConnectionState.Disconnected;
                     break;
 
                 case VPNConnectionStatus.Disconnecting:
@@ -147,7 +154,7 @@ namespace Engine.Mac
                     break;
 
                 case VPNConnectionStatus.Reconnecting:
-                    ConnectionState = ConnectionState.Disconnecting;
+                    // the connection stays up while the helper reasserts it
                     break;
             }
 

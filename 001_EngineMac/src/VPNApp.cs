@@ -39,8 +39,8 @@ namespace Engine.Mac
 
         public static void PrepareToDestroy()
         {
-            _helperClient.StopAllOpenVPNProcesses((ex) => {  });
-            _helperClient.InvalidateHelperToolConnection(); // XPC connection
+            _helperClient?.StopAllOpenVPNProcesses((ex) => {  });
+            _helperClient?.InvalidateHelperToolConnection(); // XPC connection
         }
     }
 }

@@ -34,6 +34,7 @@ namespace VPNShared
 
         public void Add(VPNServer server)
         {
+            RecentEntries.RemoveAll(i => i.CityName == server.City);
             if (this.RecentEntries.Count >= 3)
             {
                 var oldestEntry = this.RecentEntries.OrderBy(i => i.Timestamp).First();

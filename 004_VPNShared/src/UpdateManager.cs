@@ -72,12 +72,12 @@ namespace VPNShared
                 Log.Info("UPDATE", "Checking for software updates");
 
                 var request = new GetVersionRequest();
+                this._busy = true;
 
                 return AsyncHelper.BeginExecute(() =>
                 {
                     try
                     {
-                        this._busy = true;
                         this.CheckForUpdates(releaseStream, isUserAction);
                     }
                     catch (Exception e)

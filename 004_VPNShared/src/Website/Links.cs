@@ -21,7 +21,7 @@ namespace VPNShared.Website
         {
             get
             {
-                return string.Format("http://{0}", Config.Instance.BrandUrl);
+                return string.Format("https://{0}", Config.Instance.BrandUrl);
             }
         }
 
@@ -53,7 +53,7 @@ namespace VPNShared.Website
         {
             get
             {
-                return string.Format("http://support.{0}", Config.Instance.BrandUrl);
+                return string.Format("https://support.{0}", Config.Instance.BrandUrl);
             }
         }
 
