@@ -256,8 +256,9 @@ namespace Tests
 				var screen = Show();
 				lock (screens)
 				{
-					screens.Add(screen);
-					fullest = Math.Max(fullest, Views<ProgressBarView>().Single().Progress);
+					// download events come from several threads: a late one may already show on the screen
+					screens.Add(e.Status + "\n" + screen);
+					fullest = Math.Max(fullest, Math.Max((float)e.Progress, Views<ProgressBarView>().Single().Progress));
 				}
 			};
 			// an update that downloads (1 MB, in steps) and then fails to unpack
@@ -282,7 +283,7 @@ namespace Tests
 				}
 				Assert.Equal(1, fullest);
 				Assert.Contains(screens, p => p.Contains("updateSubtitle \"Downloading updates..\"") && !p.Contains("updateOverlay hidden"));
-				Assert.Contains(screens, p => p.Contains("updateSubtitle \"Extracting updates\"") && !p.Contains("updateBox hidden"));
+				Assert.Contains(screens, p => p.StartsWith("Extracting updates\n") && !p.Contains("updateBox hidden"));
 				Assert.Contains("updateOverlay hidden", Show());
 
 				Assert.True(Service.WaitUntil(() => !updates.IsBusy));

@@ -52,9 +52,12 @@ namespace GUI.Mac
 		[Outlet]
 		AppButton UpgradeButton { get; set; }
 
+		EventHandler localeChanged;
+
 		void Initialize ()
 		{
-			L.LocaleChanged += (s,e) => InitText();
+			localeChanged = (s,e) => InitText();
+			L.LocaleChanged += localeChanged;
 		}
 
 		public override void AwakeFromNib ()
@@ -95,6 +98,7 @@ namespace GUI.Mac
 
 		protected virtual void OnClose()
 		{
+			L.LocaleChanged -= localeChanged;
 			var handler = Close;
 			if (handler != null)
 				handler(this, new EventArgs());
