@@ -24,7 +24,7 @@ namespace Tests
 			var root = new DirectoryInfo(AppContext.BaseDirectory);
 			while (!File.Exists(Path.Combine(root.FullName, "VPN.sln")))
 				root = root.Parent;
-			var macOS = Path.Combine(root.FullName, "002_GUI/bin/GUI.Mac.app/Contents/MacOS/");
+			var macOS = Path.Combine(root.FullName, "GUI.Mac/bin/GUI.Mac.app/Contents/MacOS/");
 			Environment.SetEnvironmentVariable("APP_DIRECTORY", macOS);
 			JsonConvert.PopulateObject(File.ReadAllText(macOS + "../Resources/config.jdat"), Config.Instance);
 			Service.Start();

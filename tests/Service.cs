@@ -35,7 +35,7 @@ namespace Tests
 				}
 				// The config that the app ships, whichever test touches it first; the service URL is this run's.
 				if (VPNShared.Config.Instance.BrandName == null)
-					JsonConvert.PopulateObject(File.ReadAllText(Path.Combine(Root(), "002_GUI/Resources/config.jdat")), VPNShared.Config.Instance);
+					JsonConvert.PopulateObject(File.ReadAllText(Path.Combine(Root(), "GUI.Mac/Resources/config.jdat")), VPNShared.Config.Instance);
 				VPNShared.Config.Instance.ApiServiceUrl = Url;
 				return Url;
 			}

@@ -26,7 +26,7 @@ namespace Tests
 				var dir = new DirectoryInfo(AppContext.BaseDirectory);
 				while (!File.Exists(Path.Combine(dir.FullName, "VPN.sln")))
 					dir = dir.Parent;
-				return Path.Combine(dir.FullName, "002_GUI", "bin", "GUI.Mac.app", "Contents", "MacOS") + "/";
+				return Path.Combine(dir.FullName, "GUI.Mac", "bin", "GUI.Mac.app", "Contents", "MacOS") + "/";
 			}
 		}
 
