@@ -70,17 +70,17 @@ namespace Engine.Mac
         // on app startup, check if the helper is still has an active connection and if so, register a callback hand handle disconnection
         private void CheckForExistingConnections(Action<bool> found)
         {
-            VPNApp.HelperClient.GetConnectionHostnameForConnectionWithName(_connectionName, (NSString connName, NSError callback) =>
+            VPNApp.HelperClient.GetConnectionHostnameForConnectionWithName(_connectionName, (NSString hostname, NSError hostnameError) =>
             {
-                if (String.IsNullOrEmpty((string)connName))
+                if (String.IsNullOrEmpty((string)hostname))
                 {
                     return;
                 }
 
-                Log.Info("Current connection host: {0}", (string)connName);
+                Log.Info("Current connection host: {0}", (string)hostname);
 
                 // try to find and set the current server
-                _currentServer = Loadable<ServerList>.Instance.FindServerByHostname((string)connName);
+                _currentServer = Loadable<ServerList>.Instance.FindServerByHostname((string)hostname);
                 if (_currentServer != null)
                 {
                     found?.Invoke(true);
