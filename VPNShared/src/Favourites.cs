@@ -82,18 +82,18 @@ namespace VPNShared
             CityRemoved(this, city);
         }
 
-        public void Update(string[] servers)
+        public void Update(string[] cityNames)
         {
                 lock (LOCK)
                 {
                     if (CityNames == null) CityNames = new List<string>();
                     CityNames.Clear();
-                    foreach (string server in servers)
+                    foreach (string cityName in cityNames)
                     {
-                        if (CityNames.Contains(server))
+                        if (CityNames.Contains(cityName))
                             continue;
 
-                        CityNames.Add(server);
+                        CityNames.Add(cityName);
                     }
                 }
                 SaveInstance();

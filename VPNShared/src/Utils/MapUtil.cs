@@ -29,15 +29,15 @@ namespace VPNShared.Utils
 			set { mapHeight = value; }
 		}
 
-		public void Calibrate(double nwSwLog, double swNeLog, double weDirect, double nsDirect, double nSLog, double nSLogGranularity)
+		public void Calibrate(double nwSwLog, double swNeLog, double weDirect, double nsDirect, double width, double height)
 		{
 			NwSwLog = nwSwLog;
 			SwNeLog = swNeLog;
 			WeDirect = weDirect;
 			NsDirect = nsDirect;
 
-			MapWidth = nSLog;
-			MapHeight = nSLogGranularity;
+			MapWidth = width;
+			MapHeight = height;
 		}
 
 		public MapPoint Project(double lon, double lat)
@@ -47,30 +47,30 @@ namespace VPNShared.Utils
 			var latSin = Math.Sin(latRad);
 			var longDeg = 0.017453292519943;
 			var mercConstR = 6378137.0;
-			var x = mercConstR / 2 * Math.Log((1 + latSin) / (1 - latSin));
-			var y = lon * longDeg * mercConstR;
-			return new MapPoint(y, x);
+			var y = mercConstR / 2 * Math.Log((1 + latSin) / (1 - latSin));
+			var x = lon * longDeg * mercConstR;
+			return new MapPoint(x, y);
 		}
 
 		public MapPoint ConvertLatLongToXY(double lat, double lon)
 		{
 			var h = MapWidth;
 			var v = MapHeight;
-			var uRMin = NwSwLog;
-			var uRMax = SwNeLog;
-			var uRRange = uRMax - uRMin;
-			var y = NsDirect;
-			var yRad = y * Math.PI / 180;
+			var lonLeft = NwSwLog;
+			var lonRight = SwNeLog;
+			var lonDelta = lonRight - lonLeft;
+			var latBottom = NsDirect;
+			var latBottomRad = latBottom * Math.PI / 180;
 
-			var x = ((lon - uRMin) * (h / uRRange)) + WeDirect;
+			var x = ((lon - lonLeft) * (h / lonDelta)) + WeDirect;
 
 			lat = lat * Math.PI / 180;
 
-			var yCoef = h / uRRange * 360 / 2 / Math.PI;
-			var c1 = yCoef / 2 * Math.Log((1 + Math.Sin(yRad)) / (1 - Math.Sin(yRad)));
-			var py = v - (yCoef / 2 * Math.Log((1 + Math.Sin(lat)) / (1 - Math.Sin(lat))) - c1);
+			var worldMapWidth = h / lonDelta * 360 / 2 / Math.PI;
+			var mapOffsetY = worldMapWidth / 2 * Math.Log((1 + Math.Sin(latBottomRad)) / (1 - Math.Sin(latBottomRad)));
+			var y = v - (worldMapWidth / 2 * Math.Log((1 + Math.Sin(lat)) / (1 - Math.Sin(lat))) - mapOffsetY);
 
-			return new MapPoint(x, py);
+			return new MapPoint(x, y);
 		}
 	}
 

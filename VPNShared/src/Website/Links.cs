@@ -92,30 +92,30 @@ namespace VPNShared.Website
 
         public void LoginToWebsite(string url)
         {
-            string url2 = url;
-            string text = Secure.Instance.SSOToken().ToUnsecureString();
-            DateTime dt = Secure.Instance.SSOExpiryTimestamp.ToDateTime(DateTimeKind.Utc);
+            string loginUrl = url;
+            string ssoToken = Secure.Instance.SSOToken().ToUnsecureString();
+            DateTime ssoExpiry = Secure.Instance.SSOExpiryTimestamp.ToDateTime(DateTimeKind.Utc);
             string queryParam = Secure.Instance.SSOQueryParam;
             queryParam = string.IsNullOrEmpty(queryParam) ? "?loginToken=" : queryParam;
 
             //logging in the user, only if token is not null and not expired
             //otherwise we request a new token
-            if (text != null && text.Length > 0 && dt > DateTime.UtcNow)
+            if (ssoToken != null && ssoToken.Length > 0 && ssoExpiry > DateTime.UtcNow)
             {
-                text = Uri.EscapeDataString(text);
-                url2 = string.Format("{0}{1}{2}", url, queryParam, text);
+                ssoToken = Uri.EscapeDataString(ssoToken);
+                loginUrl = string.Format("{0}{1}{2}", url, queryParam, ssoToken);
             }
 
             try
             {
-                Process.Start(new ProcessStartInfo(url2) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(loginUrl) { UseShellExecute = true });
             }
             catch (Exception e)
             {
                 Log.Exception("WEBSITE", e);
             }
 
-            if (string.IsNullOrEmpty(text) || dt < DateTime.UtcNow)
+            if (string.IsNullOrEmpty(ssoToken) || ssoExpiry < DateTime.UtcNow)
             { 
                 this._appState.APIClient.BeginExecuteRequest<BaseResponse<AutoLoginResponse>>(new AutoLoginRequest());
             }
