@@ -497,8 +497,7 @@ namespace VPNShared
                                             requestTime);
 
             token = "none";
-            string password = mac_data.HashSHA256();
-            return password;
+            return mac_data.HashSHA256();
         }
     }
     public class GetAccountRequest : AbstractRequest<BaseResponse<GetAccountResponse>>
