@@ -3,9 +3,9 @@ namespace Util
 {
     public static class ColorHelper
     {
-        public static readonly NSColor GREEN_COLOR = NSColorExtensions.FromHex(NSColor.Clear, "#23cb7e", 1f);
-        public static readonly NSColor AMBER_COLOR = NSColorExtensions.FromHex(NSColor.Clear, "#fd992d", 1f);
-        public static readonly NSColor RED_COLOR = NSColorExtensions.FromHex(NSColor.Clear, "#ed5565", 1f);
-        public static readonly NSColor BLUE_COLOR = NSColorExtensions.FromHex(NSColor.Clear, "#369AF5", 1f);
+        public static readonly NSColor GREEN_COLOR = NSColor.Clear.FromHex("#23cb7e");
+        public static readonly NSColor AMBER_COLOR = NSColor.Clear.FromHex("#fd992d");
+        public static readonly NSColor RED_COLOR = NSColor.Clear.FromHex("#ed5565");
+        public static readonly NSColor BLUE_COLOR = NSColor.Clear.FromHex("#369AF5");
     }
 }

@@ -7,6 +7,7 @@ using AppKit;
 using CoreGraphics;
 using CoreAnimation;
 using CoreText;
+using Util;
 
 namespace View
 {
@@ -42,7 +43,7 @@ namespace View
 			base.AwakeFromNib();
 
 			Layer.CornerRadius = Frame.Height / 2;
-			Layer.BackgroundColor = Util.NSColorExtensions.FromHex(NSColor.Clear, VPNShared.Config.Instance.LoginButtonColour, 1f).CGColor;
+			Layer.BackgroundColor = NSColor.Clear.FromHex(VPNShared.Config.Instance.LoginButtonColour).CGColor;
 
 			image.Layer.Position = new CGPoint(image.Frame.GetMidX(), image.Frame.GetMidY());
 			image.Layer.AnchorPoint = new CGPoint(0.5, 0.5);
@@ -99,28 +100,28 @@ namespace View
 		public void MakeLoginMode()
 		{
 			title.StringValue = GetText.L._("LOGIN");
-			title.TextColor = Util.NSColorExtensions.FromHex(NSColor.Clear, VPNShared.Config.Instance.LoginButtonTextColour, 1f);
+			title.TextColor = NSColor.Clear.FromHex(VPNShared.Config.Instance.LoginButtonTextColour);
 			image.Image = NSImage.ImageNamed("login_button_arrow");
 			SetImageSpinning(false);
-			Layer.BackgroundColor = Util.NSColorExtensions.FromHex(NSColor.Clear, VPNShared.Config.Instance.LoginButtonColour, 1f).CGColor;
+			Layer.BackgroundColor = NSColor.Clear.FromHex(VPNShared.Config.Instance.LoginButtonColour).CGColor;
 		}
 
 		public void MakeSignupMode()
 		{
 			title.StringValue = GetText.L._("SIGN UP");
-            title.TextColor = Util.NSColorExtensions.FromHex(NSColor.Clear, VPNShared.Config.Instance.LoginButtonTextColour, 1f);
+            title.TextColor = NSColor.Clear.FromHex(VPNShared.Config.Instance.LoginButtonTextColour);
 			image.Image = NSImage.ImageNamed("login_button_arrow");
 			SetImageSpinning(false);
-			Layer.BackgroundColor = Util.NSColorExtensions.FromHex(NSColor.Clear, VPNShared.Config.Instance.LoginButtonColour, 1f).CGColor;
+			Layer.BackgroundColor = NSColor.Clear.FromHex(VPNShared.Config.Instance.LoginButtonColour).CGColor;
 		}	
 
 		public void MakeInstallMode()
 		{
 			title.StringValue = GetText.L._("INSTALL");
-			title.TextColor = Util.NSColorExtensions.FromHex(NSColor.Clear, VPNShared.Config.Instance.LoginButtonTextColour, 1f);
+			title.TextColor = NSColor.Clear.FromHex(VPNShared.Config.Instance.LoginButtonTextColour);
 			image.Image = NSImage.ImageNamed("login_button_arrow");
 			SetImageSpinning(false);
-			Layer.BackgroundColor = Util.NSColorExtensions.FromHex(NSColor.Clear, VPNShared.Config.Instance.LoginButtonColour, 1f).CGColor;
+			Layer.BackgroundColor = NSColor.Clear.FromHex(VPNShared.Config.Instance.LoginButtonColour).CGColor;
 		}
 
 		public void StartLoading(string title, NSColor tintColor = null)

@@ -139,7 +139,7 @@ namespace XIB
 			}
 			else
 			{
-				durationLabel.StringValue = "".ToString();
+				durationLabel.StringValue = "";
 			}
 		}
 

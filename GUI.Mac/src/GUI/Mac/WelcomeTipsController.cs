@@ -131,7 +131,7 @@ namespace GUI.Mac
 		{
 			if(index >= 0 && index < _tips.Length)
 			{
-				var tip = _tips[(long)index];
+				var tip = _tips[index];
 
 				TipsHeader.StringValue = tip.TipHeader;
 				TipsContent.StringValue = tip.TipContent;

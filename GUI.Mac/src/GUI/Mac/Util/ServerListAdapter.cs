@@ -107,8 +107,7 @@ namespace GUI.Mac.Util
 
             public override NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row)
             {
-                var cell = this.Controller.GetCell (tableView, this.Controller.Cities [(int)row]);
-                return cell;
+                return this.Controller.GetCell (tableView, this.Controller.Cities [(int)row]);
             }
         }
     }
