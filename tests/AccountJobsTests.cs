@@ -249,9 +249,12 @@ namespace Tests
 			Assert.Equal("1.2.0", version.version);
 			Assert.Equal(Service.Url + "/downloads/GUI.Mac-1.2.0.tar.gz", version.url);
 
-			// a check that starts while another runs is turned away
+			// a check that starts while another runs (held in the handler) is turned away
+			handler.Gate.Reset();
 			var running = updates.CheckForUpdatesAsync(UpdateManager.RELEASE_BETA);
+			Assert.True(Service.WaitUntil(() => handler.Versions.Count == 2));
 			Assert.Null(updates.CheckForUpdatesAsync(UpdateManager.RELEASE_BETA, true));
+			handler.Gate.Set();
 			updates.EndCheckForUpdates(running);
 			Assert.Equal(2, handler.Versions.Count);
 		}
@@ -259,10 +262,15 @@ namespace Tests
 		class RecordingUpdates : IUpdateHandler
 		{
 			public readonly List<VersionItem> Versions = new List<VersionItem>();
+			public readonly ManualResetEventSlim Gate = new ManualResetEventSlim(true);
 			public event EventHandler<UpdateStatusEventArgs> UpdateStatusChanged;
 			public IAsyncResult BeginUpdate(VersionItem newVersion, AsyncCallback callback) => throw new NotSupportedException();
 			public void EndUpdate(IAsyncResult result) => throw new NotSupportedException();
-			public void Update(VersionItem newVersion) => Versions.Add(newVersion);
+			public void Update(VersionItem newVersion)
+			{
+				Versions.Add(newVersion);
+				Gate.Wait();
+			}
 		}
 	}
 }
